@@ -161,4 +161,52 @@ namespace Dalsadex.WinForms
 		}
 	}
 	#endregion
+
+	#region DataGridCellChangeEventArgs
+	/// <summary>
+	/// Arguments of the column's editing and commit events: the cell, the value proposed for it and
+	/// the value it holds. A handler sets Cancel to stop the edit or the write.
+	/// </summary>
+	public class DataGridCellChangeEventArgs : System.EventArgs
+	{
+		private DataGridCell _cell;
+		private object _proposedValue;
+		private object _currentValue;
+		private bool _cancel;
+
+		public DataGridCellChangeEventArgs(int row, int col, object currentValue) : this (row, col, currentValue, currentValue)
+		{}
+
+		public DataGridCellChangeEventArgs(int row, int col, object proposedValue, object currentValue)
+		{
+			_cell = new DataGridCell(row, col);
+			_proposedValue = proposedValue;
+			_currentValue = currentValue;
+			_cancel = false;
+		}
+
+		public DataGridCell Cell
+		{
+			get {return _cell;}
+		}
+
+		public object ProposedValue
+		{
+			get {return _proposedValue;}
+			set {_proposedValue = value;}
+		}
+
+		public object CurrentValue
+		{
+			get {return _currentValue;}
+			set {_currentValue = value;}
+		}
+
+		public bool Cancel
+		{
+			get {return _cancel;}
+			set {_cancel = value;}
+		}
+	}
+	#endregion
 }

@@ -415,9 +415,7 @@ namespace Dalsadex.WinForms {
             g.FillRectangle(backBrush, bounds);
 
             //Sets the bounds so that it is inside of the cell borders.
-            bounds.Offset(0, 2 * _widthMargin);
-            // The top offset uses twice the width margin (4 px) but the height shrinks by twice
-            // the height margin (2 px), so text starts 4 px down in a box 2 px shorter.
+            bounds.Offset(0, 2 * _heightMargin);
             bounds.Height -= 2 * _heightMargin;
 
             g.DrawString(displayText, DataGridTableStyle.DataGrid.Font, foreBrush, bounds, sf);

@@ -50,7 +50,8 @@ namespace Dalsadex.WinForms
         protected override void OnMouseMove(System.Windows.Forms.MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            HandleAutoSelect(e);
+            // A move counts no clicks; Mono's move events carry the last click count instead.
+            HandleAutoSelect(new System.Windows.Forms.MouseEventArgs(e.Button, 0, e.X, e.Y, e.Delta));
         }
         #endregion
                 
