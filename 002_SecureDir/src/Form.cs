@@ -288,6 +288,8 @@ namespace SecureDir
 			this.activeStyle.HeaderText = "Aktiv";
 			this.activeStyle.MappingName = "Active";
 			this.activeStyle.NullValue = "N";
+			this.activeStyle.TrueValue = "Y";
+			this.activeStyle.FalseValue = "N";
 			this.activeStyle.Width = 34;
 			// 
 			// tbxUsername
