@@ -43,12 +43,6 @@ namespace Tests
             return column;
         }
 
-        private static void Click(Control control, Point point)
-        {
-            Point screen = control.PointToScreen(point);
-            Ui.Xdotool("mousemove " + screen.X + " " + screen.Y + " click 1");
-        }
-
         [Fact]
         public void TextColumnRaisesItsCellEvents()
         {
@@ -141,8 +135,8 @@ namespace Tests
                 Assert.Equal("Hamburg", city.ComboBox.Text);
 
                 Rectangle box = city.ComboBox.Bounds;
-                Click(grid, new Point(box.Right - 6, box.Y + box.Height / 2));
-                Click(grid, new Point(box.X + 20, box.Bottom + city.ComboBox.ItemHeight * 5 / 2));
+                Ui.Click(grid, new Rectangle(box.Right - 6, box.Y, 0, box.Height));
+                Ui.Click(grid, new Rectangle(box.X + 20, box.Bottom + city.ComboBox.ItemHeight * 2, 0, city.ComboBox.ItemHeight));
                 grid.CurrentCell = new DataGridCell(0, 0);
                 Ui.Pump();
                 Assert.Equal(3, people.Rows[1]["CityId"]);
@@ -162,15 +156,13 @@ namespace Tests
             {
                 int editing = -1;
                 active.CellEditing += delegate(object sender, DataGridCellChangeEventArgs e) { editing = e.Cell.RowNumber; };
-                Rectangle cell = grid.GetCellBounds(0, 1);
-                Click(grid, new Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2));
+                Ui.Click(grid, grid.GetCellBounds(0, 1));
                 Assert.Equal(0, editing);
                 grid.CurrentCell = new DataGridCell(1, 0);
                 Ui.Pump();
                 Assert.Equal("N", people.Rows[0]["Active"]);
 
-                cell = grid.GetCellBounds(1, 1);
-                Click(grid, new Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2));
+                Ui.Click(grid, grid.GetCellBounds(1, 1));
                 grid.CurrentCell = new DataGridCell(2, 0);
                 Ui.Pump();
                 Assert.Equal("Y", people.Rows[1]["Active"]);

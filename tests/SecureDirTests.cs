@@ -126,12 +126,6 @@ namespace Tests
             return Ui.Answering(answer, () => Ui.Find<Button>(form, button).PerformClick());
         }
 
-        private static void Click(Control control, Rectangle bounds)
-        {
-            Point screen = control.PointToScreen(new Point(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2));
-            Ui.Xdotool("mousemove " + screen.X + " " + screen.Y + " click 1");
-        }
-
         private static string Read(string path)
         {
             return File.ReadAllText(path);
@@ -266,9 +260,9 @@ namespace Tests
             using (SecureDir.Form form = Start())
             {
                 DataGrid grid = Ui.Find<DataGrid>(form, "nGrid");
-                Click(grid, grid.GetCellBounds(0, 4));
+                Ui.Click(grid, grid.GetCellBounds(0, 4));
                 Button save = Ui.Find<Button>(form, "btnSave");
-                Ui.Answering(DialogResult.OK, () => Click(save, save.ClientRectangle));
+                Ui.Answering(DialogResult.OK, () => Ui.Click(save, save.ClientRectangle));
                 Assert.Equal("", Read(Path.Combine(local, ".htpasswd")));
                 XmlDocument saved = new XmlDocument();
                 saved.Load(Path.Combine(local, "ht.xml"));

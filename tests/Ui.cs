@@ -53,6 +53,15 @@ namespace Tests
         }
 
         /// <summary>
+        /// Clicks the middle of the bounds, given in the control's coordinates.
+        /// </summary>
+        public static void Click(Control control, Rectangle bounds)
+        {
+            Point screen = control.PointToScreen(new Point(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2));
+            Xdotool("mousemove " + screen.X + " " + screen.Y + " click 1");
+        }
+
+        /// <summary>
         /// Runs the action and answers each message box it shows; returns the caption and text of
         /// each.
         /// </summary>
