@@ -82,7 +82,8 @@ namespace Tests
             doc.SelectSingleNode("/securedir/serverpath").InnerText = "/geschuetzt";
             doc.SelectSingleNode("/securedir/salt").InnerText = "ab";
             XmlNode htpasswd = doc.SelectSingleNode("/securedir/htpasswd");
-            htpasswd.AppendChild(User(doc, "anna", "test", "abgOeLfPimXQo", "Y"));
+            // anna's password as the program keeps it, bert's in plain text as older files hold it.
+            htpasswd.AppendChild(User(doc, "anna", new Security.Crypt().Encrypt("test"), "abgOeLfPimXQo", "Y"));
             htpasswd.AppendChild(User(doc, "bert", "geheim", "abOkmxXhjDb.Y", "N"));
             doc.Save(Path.Combine(dir, "ht.xml"));
         }
@@ -153,6 +154,8 @@ namespace Tests
                 Assert.Equal("ab", Box(form, "tbxSalt").Text);
                 DataTable accounts = Accounts(form);
                 Assert.Equal(2, accounts.Rows.Count);
+                Assert.Equal("test", accounts.Rows[0]["Passwort"]);
+                Assert.Equal("geheim", accounts.Rows[1]["Passwort"]);
                 Assert.Equal("bert", accounts.Rows[1]["Name"]);
                 Assert.Equal("N", accounts.Rows[1]["Active"]);
             }
@@ -179,8 +182,13 @@ namespace Tests
                     Assert.Equal(3, users.Count);
                     Assert.Equal("dora", users[2].Attributes["name"].Value);
                     Assert.Equal(DateTime.Now.ToShortDateString(), users[2].Attributes["create"].Value);
+                    Assert.Equal("geheim", new Security.Crypt().Decrypt(users[2].Attributes["pwd"].Value));
                     Assert.Equal("geheim", new Security.Crypt().Decrypt(saved.SelectSingleNode("/securedir/account/@pwd").Value));
                 }
+
+                Box(form, "tbxUsername").Text = "w";
+                Assert.Empty(Press(form, "btnSave", DialogResult.OK));
+                Assert.Contains("AuthUserFile /home/w/w/geschuetzt/.htpasswd", Read(Path.Combine(local, ".htaccess")));
             }
         }
 
@@ -251,6 +259,11 @@ namespace Tests
                 Press(form, "btnSave", DialogResult.OK);
                 Assert.Equal("ab", Box(form, "tbxSalt").Text);
                 Assert.True(File.Exists(Path.Combine(local, ".htaccess")));
+
+                // Without a crypt in the first row the save goes on, as without any row.
+                Accounts(form).Rows[0]["Crypt"] = "";
+                Box(form, "tbxSalt").Text = "x";
+                Assert.Empty(Press(form, "btnSave", DialogResult.OK));
             }
         }
 

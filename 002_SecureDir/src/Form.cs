@@ -681,7 +681,7 @@ namespace SecureDir
 			string content = xml.Htaccess;
 
 			content = String.Format(content,
-								    tbxUsername.Text.Substring(0, 2),
+								    tbxUsername.Text.Substring(0, Math.Min(2, tbxUsername.Text.Length)),
 								    tbxUsername.Text,
 								    tbxServerPath.Text.Substring(1),
 									tbxFileName.Text
@@ -817,7 +817,7 @@ namespace SecureDir
 
 			if( tbxSalt.Text.Length != 2 )
 			{
-				if(ds.Tables["account"].Rows.Count > 0)
+				if(ds.Tables["account"].Rows.Count > 0 && ds.Tables["account"].Rows[0]["crypt"].ToString().Length >= 2)
 				{
 					tbxSalt.Text = ds.Tables["account"].Rows[0]["crypt"].ToString().Substring(0, 2);
 				}

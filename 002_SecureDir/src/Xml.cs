@@ -198,13 +198,22 @@ namespace SecureDir
 
             // Existing rows are removed first, so repeated calls do not duplicate users.
             table.Clear();
+            Security.Crypt c = new Security.Crypt();
             foreach (XmlNode node in nodes)
             {
                 XmlAttributeCollection attribs = node.Attributes;
+                // pwd is encrypted like the FTP password; a file written before that holds it in
+                // plain text, which is taken as it is.
+                string pwd = attribs["pwd"].Value;
+                try
+                {
+                    pwd = c.Decrypt(pwd);
+                }
+                catch {}
                 // Values go in column order name, pwd, cpwd, active, create, so the table's
                 // columns must follow that order. A user element without one of these attributes
                 // throws NullReferenceException.
-                table.Rows.Add(attribs["name"].Value, attribs["pwd"].Value, attribs["cpwd"].Value, attribs["active"].Value, attribs["create"].Value);
+                table.Rows.Add(attribs["name"].Value, pwd, attribs["cpwd"].Value, attribs["active"].Value, attribs["create"].Value);
             }
         }
 
@@ -221,6 +230,7 @@ namespace SecureDir
             // Clearing InnerText drops every old user element. The table then becomes the complete
             // new list, and an empty table leaves htpasswd empty.
             parent.InnerText = "";
+            Security.Crypt c = new Security.Crypt();
             foreach (DataRow row in table.Rows)
             {
                 XmlElement node = xmldoc.CreateElement("user");
@@ -231,8 +241,8 @@ namespace SecureDir
 
                 XmlNode attpassword = xmldoc.CreateNode(XmlNodeType.Attribute, "pwd", null);
                 // The table column is passwort while the XML attribute is pwd, and the reverse
-                // mapping in GetAccounts works by position.
-                attpassword.Value = row["passwort"].ToString();
+                // mapping in GetAccounts works by position. The password is stored encrypted.
+                attpassword.Value = c.Encrypt(row["passwort"].ToString());
                 node.Attributes.SetNamedItem(attpassword);
 
                 XmlNode attcrypted = xmldoc.CreateNode(XmlNodeType.Attribute, "cpwd", null);
