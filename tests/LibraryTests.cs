@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Data;
 using System.Drawing;
@@ -48,7 +49,8 @@ namespace Tests
         {
             DataTable people = People();
             DataGridTextBoxColumnEx name = TextColumn("Name");
-            NDataGrid grid = Grid(people, name, TextColumn("CityId"));
+            DataGridTextBoxColumnEx city = TextColumn("CityId");
+            NDataGrid grid = Grid(people, name, city);
             using (Form form = Ui.Show(grid))
             {
                 bool cancelEdit = true;
@@ -85,6 +87,26 @@ namespace Tests
                 grid.CurrentCell = new DataGridCell(0, 1);
                 Ui.Pump();
                 Assert.Equal("abd", changed);
+
+                // Text that is no number, and a number that the row refuses, are not reported as stored.
+                people.ColumnChanging += delegate(object sender, DataColumnChangeEventArgs e)
+                {
+                    if (9.Equals(e.ProposedValue))
+                        throw new ArgumentException("9");
+                };
+                List<string> reported = new List<string>();
+                city.CellValueChanged += delegate(object sender, DataGridCellChangeEventArgs e) { reported.Add(e.Cell.RowNumber + ":" + e.ProposedValue); };
+                foreach (string text in new string[] { "xyz", "9" })
+                {
+                    grid.CurrentCell = new DataGridCell(1, 1);
+                    Ui.Pump();
+                    city.TextBox.SelectAll();
+                    Ui.Type(text);
+                    grid.CurrentCell = new DataGridCell(2, 1);
+                    Ui.Pump();
+                    Assert.DoesNotContain("1:" + text, reported);
+                }
+                Assert.Equal(2, people.Rows[1]["CityId"]);
             }
         }
 
@@ -140,6 +162,24 @@ namespace Tests
                 grid.CurrentCell = new DataGridCell(0, 0);
                 Ui.Pump();
                 Assert.Equal(3, people.Rows[1]["CityId"]);
+
+                // A value that the row refuses is not reported as stored.
+                people.ColumnChanging += delegate(object sender, DataColumnChangeEventArgs e)
+                {
+                    if (1.Equals(e.ProposedValue))
+                        throw new ArgumentException("1");
+                };
+                object stored = null;
+                city.CellValueChanged += delegate(object sender, DataGridCellChangeEventArgs e) { stored = e.CurrentValue; };
+                grid.CurrentCell = new DataGridCell(1, 1);
+                Ui.Pump();
+                box = city.ComboBox.Bounds;
+                Ui.Click(grid, new Rectangle(box.Right - 6, box.Y, 0, box.Height));
+                Ui.Click(grid, new Rectangle(box.X + 20, box.Bottom, 0, city.ComboBox.ItemHeight));
+                grid.CurrentCell = new DataGridCell(0, 0);
+                Ui.Pump();
+                Assert.Equal(3, people.Rows[1]["CityId"]);
+                Assert.NotEqual(1, stored);
             }
         }
 

@@ -1,6 +1,8 @@
+using System;
 using System.Data;
 using System.Drawing;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Dalsadex.WinForms;
 using Xunit;
@@ -74,6 +76,8 @@ namespace Tests
                 group.ReadOnlyForeColor = Color.DimGray;
                 group.SetIsInGroup(member, true);
                 group.SetIsInGroup(hidden, true);
+                group.SetIsInGroup(outside, true);
+                group.SetIsInGroup(outside, false);
                 hidden.Visible = false;
 
                 group.ReadOnly = true;
@@ -88,7 +92,16 @@ namespace Tests
                 Assert.Equal(Color.White, member.BackColor);
                 Assert.Equal(Color.Blue, member.ForeColor);
                 Assert.Equal(Color.White, hidden.BackColor);
+
+                // Showing a control again leaves it disabled when the program disabled it.
+                member.Enabled = false;
+                member.Visible = false;
+                member.Visible = true;
+                Assert.NotEqual(0, GetWindowLong(member.Handle, -16) & 0x08000000);
             }
         }
+
+        [DllImport("user32.dll")]
+        private static extern int GetWindowLong(IntPtr hWnd, int idx);
     }
 }

@@ -14,6 +14,7 @@ namespace Dalsadex.WinForms
 	[DesignTimeVisible(false), ToolboxItem(false)]
 	public class DataGridComboBox : NComboBox
 	{
+		private const int WM_KEYDOWN = 0x0100;
 		private DataGrid _dataGrid;
 		private bool _isInEditOrNavigateMode;
 
@@ -46,7 +47,8 @@ namespace Dalsadex.WinForms
 		[System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.LinkDemand, UnmanagedCode=true)]
 		protected override bool ProcessKeyMessage(ref System.Windows.Forms.Message msg)
 		{
-			switch((Keys)msg.WParam)
+			// Only a key press carries a key code; key-up and character messages go to the base.
+			switch(msg.Msg == WM_KEYDOWN ? (Keys)msg.WParam : Keys.None)
 			{
 				case Keys.Return:
 				case Keys.Up:

@@ -568,20 +568,17 @@ namespace Dalsadex.WinForms {
                     source.Refresh();
                 }
                 else {
-                    //SetColumnValue ...
-                    try {
-                        //always set the value so the boundcolumn updates
-                        object val = dv[rowNum][this.MappingName];
-                        if (val != value)
-                            dv[rowNum][this.MappingName] = value;
+                    //SetColumnValue ... an error is passed on to Commit
+                    //always set the value so the boundcolumn updates
+                    object val = dv[rowNum][this.MappingName];
+                    if (val != value)
+                        dv[rowNum][this.MappingName] = value;
 
-                        //restore the 'new' count
-                        if (source.Count > count)
-                            dv.Delete(count);
+                    //restore the 'new' count
+                    if (source.Count > count)
+                        dv.Delete(count);
 
-                        source.Refresh();
-                    }
-                    catch { }
+                    source.Refresh();
                 }
             }
         }
@@ -626,6 +623,8 @@ namespace Dalsadex.WinForms {
                         DataGridComboBox.Focus();
 
                         //When the DataGrid scrolls, always hide the combobox because it will not scroll along with the DataGrid control.
+                        //Removed first, so that repeated edits subscribe it once.
+                        DataGridTableStyle.DataGrid.Scroll -= new EventHandler(DataGrid_Scroll);
                         DataGridTableStyle.DataGrid.Scroll += new EventHandler(DataGrid_Scroll);
                     }
                 }

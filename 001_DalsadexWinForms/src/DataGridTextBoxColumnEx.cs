@@ -115,10 +115,13 @@ namespace Dalsadex.WinForms
                 }
                 // The same args are reused for the after event with CurrentValue set to the
                 // proposed text: with stored 'abc' and typed 'abd', CellValueChanging sees current
-                // 'abc' and proposed 'abd', while CellValueChanged sees 'abd' for both.
+                // 'abc' and proposed 'abd', while CellValueChanged sees 'abd' for both. A failed
+                // write raises no after event.
                 e.Cancel = false;
                 e.CurrentValue = e.ProposedValue;
-                OnCellCommitted(e);
+                if (commitOK) {
+                    OnCellCommitted(e);
+                }
             }
             return commitOK;
         }
@@ -222,21 +225,19 @@ namespace Dalsadex.WinForms
                     }
                     source.Refresh();
                 } else {
-                    try {
-                        // Otherwise the value is written directly into the view row by the
-                        // column's MappingName, and any error in this block is ignored.
-                        object oldValue = view[rowNum][this.MappingName];
-                        if (oldValue != value) {
-                            view[rowNum][this.MappingName] = value;
-                        }
-                        // remove new row
-                        if (source.Count > oldCount) {
-                            // If the view now holds more rows than before, the row at the old
-                            // count, which is the first extra row, is deleted before refreshing.
-                            view.Delete(oldCount);
-                        }
-                        source.Refresh();
-                    } catch {}
+                    // Otherwise the value is written directly into the view row by the column's
+                    // MappingName. An error here is passed on, so Commit reports the failed write.
+                    object oldValue = view[rowNum][this.MappingName];
+                    if (oldValue != value) {
+                        view[rowNum][this.MappingName] = value;
+                    }
+                    // remove new row
+                    if (source.Count > oldCount) {
+                        // If the view now holds more rows than before, the row at the old
+                        // count, which is the first extra row, is deleted before refreshing.
+                        view.Delete(oldCount);
+                    }
+                    source.Refresh();
                 }
             }
         }

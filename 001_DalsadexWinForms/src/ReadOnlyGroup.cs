@@ -146,8 +146,18 @@ namespace Dalsadex.WinForms
                             _ctrl.BackColor = _oldBackColor;
                     }
                     
-                    EnableControl(_ctrl, true);
+                    // A control that the program disabled stays disabled.
+                    EnableControl(_ctrl, _ctrl.Enabled);
                 }
+            }
+
+            /// <summary>
+            /// Detaches the handlers, so a control taken out of the group no longer follows it.
+            /// </summary>
+            internal void Release()
+            {
+                _ctrl.VisibleChanged -= new EventHandler(this.ReadOnlyChanged_Handler);
+                _rog.ReadOnlyChanged -= new EventHandler(this.ReadOnlyChanged_Handler);
             }
             #endregion
 
@@ -240,9 +250,8 @@ namespace Dalsadex.WinForms
         #region extended property - Allow extender control to mange this control for ReadOnly functionality
         /// <summary>
         /// Extender setter. Setting true again replaces the ControlInfo, so the colours are
-        /// captured again from the control's current ones. The removed ControlInfo is not
-        /// unsubscribed, so its handlers stay attached to the control and to ReadOnlyChanged. A
-        /// null control is ignored.
+        /// captured again from the control's current ones. The removed ControlInfo is released
+        /// from the control and from ReadOnlyChanged. A null control is ignored.
         /// </summary>
         public void SetIsInGroup(object ctrl, bool bValue)
         {
@@ -254,6 +263,8 @@ namespace Dalsadex.WinForms
                     throw new InvalidOperationException(ctrl.GetType().ToString() + " is not supported.");
 
                 ControlInfo info = GetControlInfo(ctrl);
+                if (info != null)
+                    info.Release();
                 if (bValue)
                 {
                     if (info != null)
