@@ -251,7 +251,7 @@ namespace Dalsadex.WinForms {
         Category("ComboBoxData"), TypeConverter("System.Windows.Forms.Design.DataSourceConverter, System.Design"),
         RefreshProperties(RefreshProperties.Repaint)]
         public object DataSource {
-            get { return (object)DataGridComboBox.DataSource; }
+            get { return DataGridComboBox.DataSource; }
             set { DataGridComboBox.DataSource = value; }
         }
 
@@ -339,7 +339,7 @@ namespace Dalsadex.WinForms {
         /// </summary>
         protected virtual string GetDisplayText(object value) {
             //use the ValueMember of the ComboBox
-            String dm = DataGridComboBox.ValueMember;
+            String valueMember = DataGridComboBox.ValueMember;
             object displayValue = NullText;
 
             if (value == null || value == DBNull.Value) {
@@ -348,7 +348,7 @@ namespace Dalsadex.WinForms {
             }
             else {
                 //convert the value to the display value 
-                if (dm.Length > 0) {
+                if (valueMember.Length > 0) {
                     try {
                         // The lookup scans the list linearly on every paint, so cost grows with
                         // list size times visible rows.
@@ -428,8 +428,7 @@ namespace Dalsadex.WinForms {
         /// </summary>
         private void DetectBrushChanges() {
             if (this.DataGridTableStyle != null) {
-                Color c = _backBrush.Color;
-                if (!c.Equals(DataGridTableStyle.BackColor)) {
+                if (!_backBrush.Color.Equals(DataGridTableStyle.BackColor)) {
                     this._backBrush = new SolidBrush(DataGridTableStyle.BackColor);
                 }
                 if (!_foreBrush.Color.Equals(DataGridTableStyle.ForeColor)) {

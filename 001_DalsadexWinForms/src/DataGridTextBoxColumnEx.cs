@@ -156,10 +156,10 @@ namespace Dalsadex.WinForms
                 int charWidth = 
                     Convert.ToInt32(Math.Ceiling(g.MeasureString("c", e.TextFont, 20, StringFormat.GenericTypographic).Width));
                 string text = e.CellValue.ToString();
-                int sl = Math.Min(text.Length, bounds.Width / charWidth);
+                int visibleLength = Math.Min(text.Length, bounds.Width / charWidth);
                 // The text is drawn at the cell's left edge, two pixels down, with no alignment or
                 // wrapping.
-                g.DrawString(text.Substring(0, sl),
+                g.DrawString(text.Substring(0, visibleLength),
                     e.TextFont, foreBrush, bounds.X, bounds.Y+2); //2-logical y offset of text
             }
             else

@@ -56,7 +56,7 @@ namespace Dalsadex.WinForms
             private void EnableControl(Control ctrl, Boolean enable)
             {
                 HandleRef wnd = new HandleRef(_ctrl,_ctrl.Handle);
-                Int32 s = GetWindowLong(wnd,GWL_STYLE);
+                Int32 style = GetWindowLong(wnd,GWL_STYLE);
                 if (enable)
                 {
                     EnableWindow(wnd,enable);
@@ -65,7 +65,7 @@ namespace Dalsadex.WinForms
                 {
                     // The style value is read before the branch and only used here; the OR keeps
                     // every other style bit as it was.
-                    SetWindowLong(wnd, GWL_STYLE, s | WS_DISABLED);
+                    SetWindowLong(wnd, GWL_STYLE, style | WS_DISABLED);
                 }
             }
 
@@ -242,8 +242,7 @@ namespace Dalsadex.WinForms
 
 		public bool CanExtend( object extendee )
 		{
-			Boolean canExtend = (extendee is Control);
-			return canExtend;
+			return extendee is Control;
 		}
 		#endregion
 
