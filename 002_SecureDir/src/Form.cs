@@ -19,7 +19,7 @@ namespace SecureDir
 		private System.Data.DataTable account;
 		private System.Data.DataColumn name;
 		private System.Data.DataColumn pwd;
-		private System.Data.DataColumn cryprPwd;
+		private System.Data.DataColumn cryptPwd;
 		private Dalsadex.WinForms.NDataGridTableStyle tableStyle;
 		private Dalsadex.WinForms.DataGridTextBoxColumnEx nameStyle;
 		private Dalsadex.WinForms.DataGridTextBoxColumnEx passwortStyle;
@@ -107,7 +107,7 @@ namespace SecureDir
 			this.account = new System.Data.DataTable();
 			this.name = new System.Data.DataColumn();
 			this.pwd = new System.Data.DataColumn();
-			this.cryprPwd = new System.Data.DataColumn();
+			this.cryptPwd = new System.Data.DataColumn();
 			this.active = new System.Data.DataColumn();
 			this.create = new System.Data.DataColumn();
 			this.nGrid = new Dalsadex.WinForms.NDataGrid();
@@ -174,7 +174,7 @@ namespace SecureDir
 			this.account.Columns.AddRange(new System.Data.DataColumn[] {
                                                                            this.name,
                                                                            this.pwd,
-                                                                           this.cryprPwd,
+                                                                           this.cryptPwd,
                                                                            this.active,
                                                                            this.create});
 			this.account.TableName = "account";
@@ -191,9 +191,9 @@ namespace SecureDir
 			this.pwd.ColumnName = "Passwort";
 			this.pwd.DefaultValue = "";
 			// 
-			// cryprPwd
+			// cryptPwd
 			// 
-			this.cryprPwd.ColumnName = "Crypt";
+			this.cryptPwd.ColumnName = "Crypt";
 			// 
 			// active
 			// 
@@ -404,7 +404,7 @@ namespace SecureDir
 			this.tbxSalt.MaxLength = 2;
 			this.tbxSalt.Name = "tbxSalt";
 			this.tbxSalt.Size = new System.Drawing.Size(32, 20);
-			this.tbxSalt.TabIndex = 0x3e8;
+			this.tbxSalt.TabIndex = 1000;
 			this.tbxSalt.TabStop = false;
 			this.tbxSalt.Text = "";
 			this.toolTip.SetToolTip(this.tbxSalt, "Ersten beiden Zeichen von \'Crypt Password\'. Zu ermitteln über die arcor Seite.");
