@@ -5,8 +5,8 @@ using System.Text;
 namespace Security
 {
     /// <summary>
-    /// Keeps the FTP password in ht.xml unreadable: TripleDES with the key of this class, written
-    /// as Base64 so that an XML attribute can hold it.
+    /// Keeps the FTP and user passwords in ht.xml unreadable: TripleDES with the key of this class,
+    /// written as Base64 so that an XML attribute can hold it.
     /// </summary>
     public class Crypt
     {
